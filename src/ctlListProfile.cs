@@ -1,0 +1,111 @@
+using zalbenix;
+using System;
+using System.Diagnostics;
+using System.Windows;
+
+namespace zalbenix
+{
+    public class ctlListProfile : zalbenix.ovpnctl
+    {
+       ovpnProfile prof;
+
+        public ctlListProfile()
+        {
+            ProcessCmd = "profiles";
+            OutputDataReceived += ctlListProfile_OutputDataReceived;
+            ErrorDataReceived += ctlListProfile_ErrorDataReceived;
+            Exited += octl_Exited;
+            // Handlers are attached before Run so no output line arrives unhandled.
+            Run();
+        }
+
+        private void ctlListProfile_ErrorDataReceived(object sender, DataReceivedEventArgs e)
+        {
+            if (!String.IsNullOrEmpty(e.Data))
+            {
+                string strIn = e.Data.ToString();
+
+                if (strIn.Contains("couldn't open socket"))
+                {
+                }
+
+            }
+        }
+
+        private void ctlListProfile_OutputDataReceived(object sender, DataReceivedEventArgs e)
+        {
+
+
+            if (!String.IsNullOrEmpty(e.Data))
+            {
+
+                string[] separado = { };
+
+                // Each "Nome:" line starts a new profile; later lines fill the most recent one.
+                if (e.Data.Contains("Nome:"))
+                {
+                     prof = new ovpnProfile("", "", "", "", "");
+                    string[] split = e.Data.Split(':');
+                    // Split on every colon keeps only the text between the first and second colon.
+                    prof.Nome = split[1].Trim();
+                }
+
+                if (e.Data.Contains("Descrição:"))
+                {
+                    string[] split = e.Data.Split(':');
+                    // Assumes a "Nome:" line came first; otherwise prof is null here.
+                    prof.Descricao = split[1].Trim();
+                }
+
+                if (e.Data.Contains("Caminho:"))
+                {
+                    // Takes everything after the first colon, so paths like "C:\x" keep their
+                    // drive colon.
+                    string cert = e.Data.Substring(e.Data.IndexOf(':') + 1);
+                    prof.Caminho = cert.Trim();
+
+                    // "Caminho:" is treated as the last field of a profile, so the event fires
+                    // here.
+                    ProfileReceivedEventArgs t = new ProfileReceivedEventArgs();
+                    t.Profile = prof;
+                    t.Time = DateTime.Now;
+                    // Raised on the process's output thread, not the UI thread.
+                    OnSiteReceived(t);
+                }
+                
+
+            }
+
+        }
+
+        // instance the event
+        public event EventHandler<ProfileReceivedEventArgs> ProfileReceived;
+
+     
+        public event EventHandler<System.EventArgs> SiteExited;
+
+        private void octl_Exited(object sender, System.EventArgs e)
+        {
+            OnSiteExited(e);
+        }
+        protected virtual void OnSiteReceived(ProfileReceivedEventArgs e)
+        {
+            EventHandler<ProfileReceivedEventArgs> handler = ProfileReceived;
+            if (handler != null)
+            {
+                handler(this, e);
+            }
+        }
+        protected virtual void OnSiteExited(System.EventArgs e)
+        {
+            EventHandler<System.EventArgs> handler = SiteExited;
+
+            if (handler != null)
+            {
+                handler(this, e);
+            }
+        }
+
+    }
+
+}
