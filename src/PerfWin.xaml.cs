@@ -8,22 +8,6 @@ using System.Diagnostics;
 namespace zalbenix
 {
     /// <summary>
-    /// Index is kept as a string. Caminho is the path handed to Connect.
-    /// </summary>
-    public class ovpnProfile
-    {
-        public ovpnProfile(string _index, string _profile_name, string _caminho)
-        {
-            Index = _index;
-            ProfileName = _profile_name;
-            Caminho = _caminho;
-        }
-        public string Index { get; set; }
-        public string ProfileName { get; set; }
-        public string Caminho { get; set; }
-    }
-
-    /// <summary>
     /// Interaction logic for PerfWin.xaml
     /// </summary>
     public partial class PerfWin : UserControl, ISwitchable

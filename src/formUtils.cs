@@ -41,9 +41,9 @@ namespace zalbenix
                          (Environment.SpecialFolder.ApplicationData) + @"\OVPN Fenlebex\Logs\";
             SaveFileDialog sfd = new SaveFileDialog();
             sfd.Filter = "Arquivo Compactado (*.zip)|*.zip";
-            // Default name uses the 12-hour "hh", so 14:05 and 02:05 give the same name, for
-            // example log_ovpn_03-04-24-02-05.
-            sfd.FileName = "log_ovpn_" + DateTime.Now.ToString("dd-MM-yy-hh-mm");
+            // Default name uses the 24-hour "HH", so 14:05 gives, for example,
+            // log_ovpn_03-04-24-14-05.
+            sfd.FileName = "log_ovpn_" + DateTime.Now.ToString("dd-MM-yy-HH-mm");
 
             if (sfd.ShowDialog() == DialogResult.OK)
             {

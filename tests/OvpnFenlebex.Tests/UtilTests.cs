@@ -1,0 +1,56 @@
+using System;
+using System.IO;
+using Xunit;
+using zalbenix;
+
+namespace OvpnFenlebex.Tests
+{
+    public class UtilTests
+    {
+        [Theory]
+        [InlineData(1, 2, 5, "1 h, 2 min e 5 s")]
+        [InlineData(0, 2, 5, "2 min e 5 s")]
+        [InlineData(0, 0, 5, "5 s")]
+        public void TimerValorShowsOnlyTheUnitsInUse(int hor, int min, int seg, string esperado)
+        {
+            using (var timer = new nTimer { Hor = hor, Min = min, Seg = seg })
+            {
+                Assert.Equal(esperado, timer.Valor());
+            }
+        }
+
+        [Fact]
+        public void AppendLogAddsATimestampedLine()
+        {
+            string entrada = "teste " + Guid.NewGuid();
+            LogGui.AppendLog(entrada);
+
+            string log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "OVPN Fenlebex", "Logs", "ovpnctl.log");
+            string[] linhas = File.ReadAllLines(log);
+            string ultima = linhas[linhas.Length - 1];
+            Assert.EndsWith(" " + entrada, ultima);
+            DateTime quando = DateTime.Parse(ultima.Substring(0, ultima.Length - entrada.Length - 1));
+            Assert.True((DateTime.Now - quando).TotalMinutes < 1);
+        }
+
+        [Fact]
+        public void CopyAndMoveTurnIOExceptionIntoInvalidOperation()
+        {
+            string pasta = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(pasta);
+            string origem = Path.Combine(pasta, "a.txt"), copia = Path.Combine(pasta, "b.txt"), movido = Path.Combine(pasta, "c.txt");
+            File.WriteAllText(origem, "dados");
+
+            FileUtils.Copy(origem, copia);
+            Assert.Equal("dados", File.ReadAllText(copia));
+            Assert.Throws<InvalidOperationException>(() => FileUtils.Copy(origem, copia));
+
+            FileUtils.Move(copia, movido);
+            Assert.False(File.Exists(copia));
+            Assert.Equal("dados", File.ReadAllText(movido));
+            Assert.Throws<InvalidOperationException>(() => FileUtils.Move(origem, movido));
+
+            Directory.Delete(pasta, true);
+        }
+    }
+}
