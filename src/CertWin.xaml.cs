@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -49,8 +48,6 @@ namespace zalbenix
 
         private void cList_CertExited(object sender, EventArgs e)
         {
-            // Exited can be raised before the last output lines are handled; this waits for them.
-            ((Process)sender).WaitForExit();
             System.Windows.Application.Current.Dispatcher.Invoke((Action)delegate
             {
                 if (PageSwitcher.listaCerts.Count > 0)
@@ -111,7 +108,6 @@ namespace zalbenix
         /// </summary>
         private void ctlUpdate_UpdateExited(object sender, EventArgs e)
         {
-            ((Process)sender).WaitForExit();
             System.Windows.Application.Current.Dispatcher.Invoke((Action)delegate
             {
                 PageSwitcher.listaPerfs = new List<ovpnProfile>();
@@ -140,7 +136,6 @@ namespace zalbenix
 
         private void cListProfile_SiteExited(object sender, EventArgs e)
         {
-            ((Process)sender).WaitForExit();
             System.Windows.Application.Current.Dispatcher.Invoke((Action)delegate
             {
                 if (PageSwitcher.listaPerfs.Count > 0)

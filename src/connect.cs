@@ -72,13 +72,13 @@ namespace zalbenix
         }
 
         /// <summary>
-        /// The two values are joined with a single space and no quoting, so a path containing
-        /// spaces reaches the helper as several arguments.
+        /// The profile path is quoted, as ZipProcess quotes its paths, so a path containing
+        /// spaces reaches the helper as one argument.
         /// </summary>
         public void Connect(string CertID, string ProfPath)
         {
             this.ProcessCmdArgs = CertID;
-            this.ProcessCmdArgs = this.ProcessCmdArgs + " " + ProfPath;
+            this.ProcessCmdArgs = this.ProcessCmdArgs + " \"" + ProfPath + "\"";
             // Cleared before starting, so handlers of the new run do not see the address or count
             // from the previous one.
             ConIP = "";

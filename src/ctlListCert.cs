@@ -78,6 +78,9 @@ namespace zalbenix
 
         private void octl_Exited(object sender, System.EventArgs e)
         {
+            // Exited can be raised before the last output lines are handled; WaitForExit waits
+            // for them, so every line has been read when the exit event goes out.
+            WaitForExit();
             OnCertExited(e);
         }
 

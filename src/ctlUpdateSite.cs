@@ -58,6 +58,9 @@ namespace zalbenix
         private void update_Exited(object sender, System.EventArgs e)
         {
            
+            // Exited can be raised before the last output lines are handled; WaitForExit waits
+            // for them, so every line has been read when the exit event goes out.
+            WaitForExit();
             OnUpdateExited(e);
         }
         protected virtual void OnUpdateExited(System.EventArgs e)
