@@ -26,10 +26,9 @@ namespace OvpnFenlebex.Tests
             LogGui.AppendLog(entrada);
 
             string log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "OVPN Fenlebex", "Logs", "ovpnctl.log");
-            string[] linhas = File.ReadAllLines(log);
-            string ultima = linhas[linhas.Length - 1];
-            Assert.EndsWith(" " + entrada, ultima);
-            DateTime quando = DateTime.Parse(ultima.Substring(0, ultima.Length - entrada.Length - 1));
+            // Other tests log at the same time, so the line is looked for rather than taken last.
+            string linha = Assert.Single(File.ReadAllLines(log), l => l.EndsWith(" " + entrada));
+            DateTime quando = DateTime.Parse(linha.Substring(0, linha.Length - entrada.Length - 1));
             Assert.True((DateTime.Now - quando).TotalMinutes < 1);
         }
 
