@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -40,7 +39,7 @@ namespace OvpnFenlebex.Tests
 
             Assert.True(fim.WaitOne(Espera));
             Assert.Equal(2, recebidosNaSaida);
-            string expira = new DateTime(2036, 12, 10, 10, 29, 6, DateTimeKind.Utc).ToLocalTime().ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.CurrentCulture);
+            string expira = new DateTime(2036, 12, 10, 10, 29, 6, DateTimeKind.Utc).ToLocalTime().ToString("dd/MM/yyyy HH:mm:ss");
             Assert.Equal(new[] { "Joao Silva|" + expira + "|" + Joao, "Maria Souza|" + expira + "|" + Maria },
                 certs.Select(c => c.CN + "|" + c.Expira + "|" + c.id));
         }
