@@ -25,6 +25,7 @@ namespace zalbenix
                 PageSwitcher.cList = new ctlListCert();
                 PageSwitcher.cList.CertReceived += cList_CertReceived;
                 PageSwitcher.cList.CertExited += cList_CertExited;
+                PageSwitcher.cList.Run();
             }
             catch (Exception erro)
             {
@@ -117,6 +118,7 @@ namespace zalbenix
                     PageSwitcher.cListProfile = new ctlListProfile();
                     PageSwitcher.cListProfile.ProfileReceived += cListProfile_ProfileReceived;
                     PageSwitcher.cListProfile.SiteExited += cListProfile_SiteExited;
+                    PageSwitcher.cListProfile.Run();
                 }
                 catch (Exception erro)
                 {

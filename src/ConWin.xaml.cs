@@ -74,9 +74,10 @@ namespace zalbenix
                         // profile page sees no connection as soon as it is shown.
                         PageSwitcher.IsConnecting = false;
                         PageSwitcher.IsConnected = false;
-                        // The handler detaches itself before leaving so this page no longer reacts
-                        // to the shared back button.
+                        // The handlers detach themselves before leaving so this page no longer
+                        // reacts to the shared back button or timer.
                         Switcher.pageSwitcher.BackButton.Click -= BackButtonCon_Click;
+                        Switcher.pageSwitcher.timerConexao.Tick -= timer1_Tick;
                         Switcher.Switch(PageSwitcher.perfwin);
                         Switcher.pageSwitcher.BackButton.Visibility = System.Windows.Visibility.Visible;
                     }
@@ -92,6 +93,7 @@ namespace zalbenix
             {
 
                 Switcher.pageSwitcher.BackButton.Click -= BackButtonCon_Click;
+                Switcher.pageSwitcher.timerConexao.Tick -= timer1_Tick;
                 Switcher.Switch(PageSwitcher.perfwin);
                 Switcher.pageSwitcher.BackButton.Visibility = System.Windows.Visibility.Visible;
             }
@@ -264,6 +266,7 @@ namespace zalbenix
                                 PageSwitcher.IsConnecting = false;
                                 PageSwitcher.IsConnected = false;
                                 Switcher.pageSwitcher.BackButton.Click -= BackButtonCon_Click;
+                                Switcher.pageSwitcher.timerConexao.Tick -= timer1_Tick;
                                 Switcher.Switch(PageSwitcher.perfwin);
                                 Switcher.pageSwitcher.BackButton.Visibility = System.Windows.Visibility.Visible;
                             }
@@ -277,6 +280,7 @@ namespace zalbenix
                     {
 
                         Switcher.pageSwitcher.BackButton.Click -= BackButtonCon_Click;
+                        Switcher.pageSwitcher.timerConexao.Tick -= timer1_Tick;
                         Switcher.Switch(PageSwitcher.perfwin);
                         Switcher.pageSwitcher.BackButton.Visibility = System.Windows.Visibility.Visible;
                     }

@@ -257,7 +257,7 @@ namespace zalbenix
                     StateConnection = arg.TipoEstado;
                     OnCtlStateChanged(arg);
                 }
-                else if (e.Data.Contains("Error") || e.Data.Contains("bloqueado"))
+                else if ((e.Data.Contains("Error") && !e.Data.Contains("Error sourcing")) || e.Data.Contains("bloqueado"))
                 {
                     StateEventArgs arg = new StateEventArgs();
                     arg.TipoEstado = ovpnState.Erro;
@@ -443,7 +443,7 @@ namespace zalbenix //Nova Classe
                 try
                 {
                     // On Windows, kill the child process with CTRL+C
-                    if (!GenerateConsoleCtrlEvent(CTRL_C_EVENT, 0) && 
+                    if (GenerateConsoleCtrlEvent(CTRL_C_EVENT, 0) && 
                         !this.HasExited)
                         this.WaitForExit();
                     Thread.Sleep(100); // Give it some time to close before unhandling
@@ -572,11 +572,11 @@ namespace zalbenix
                 // A null description from FormatDescription concatenates as empty, so that entry
                 // keeps only its timestamp.
                 LogLeitura = LogLeitura + eventlogs.TimeCreated.ToString() + " " + eventlogs.FormatDescription() + Environment.NewLine; ;
-             
+                eventlogs.Dispose();
                 eventlogs = logReader.ReadEvent();
 
             }
-            
+            logReader.Dispose();
             
             return LogLeitura;
         }

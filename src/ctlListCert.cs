@@ -13,7 +13,7 @@ namespace zalbenix
             OutputDataReceived += octl_StdOutReceived;
             ErrorDataReceived += ctlListCert_ErrorDataReceived;
             Exited += octl_Exited;
-            Run();
+            // Run is left to the caller, after it subscribes to CertReceived and CertExited.
         }
 
         private void ctlListCert_ErrorDataReceived(object sender, DataReceivedEventArgs e)

@@ -15,8 +15,8 @@ namespace zalbenix
             OutputDataReceived += ctlListProfile_OutputDataReceived;
             ErrorDataReceived += ctlListProfile_ErrorDataReceived;
             Exited += octl_Exited;
-            // Handlers are attached before Run so no output line arrives unhandled.
-            Run();
+            // Run is left to the caller, after it subscribes to ProfileReceived and SiteExited, so
+            // no profile is raised before anyone listens.
         }
 
         private void ctlListProfile_ErrorDataReceived(object sender, DataReceivedEventArgs e)
@@ -45,16 +45,14 @@ namespace zalbenix
                 if (e.Data.Contains("Nome:"))
                 {
                      prof = new ovpnProfile("", "", "", "", "");
-                    string[] split = e.Data.Split(':');
-                    // Split on every colon keeps only the text between the first and second colon.
-                    prof.Nome = split[1].Trim();
+                    // Everything after the first colon, so a name containing a colon stays whole.
+                    prof.Nome = e.Data.Substring(e.Data.IndexOf(':') + 1).Trim();
                 }
 
                 if (e.Data.Contains("Descrição:"))
                 {
-                    string[] split = e.Data.Split(':');
                     // Assumes a "Nome:" line came first; otherwise prof is null here.
-                    prof.Descricao = split[1].Trim();
+                    prof.Descricao = e.Data.Substring(e.Data.IndexOf(':') + 1).Trim();
                 }
 
                 if (e.Data.Contains("Caminho:"))

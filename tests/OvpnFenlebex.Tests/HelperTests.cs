@@ -36,6 +36,7 @@ namespace OvpnFenlebex.Tests
             var lista = new ctlListCert();
             lista.CertReceived += (s, e) => { lock (certs) certs.Add(e.cert); };
             lista.CertExited += (s, e) => { lock (certs) recebidosNaSaida = certs.Count; fim.Set(); };
+            lista.Run();
 
             Assert.True(fim.WaitOne(Espera));
             Assert.Equal(2, recebidosNaSaida);
@@ -58,6 +59,7 @@ namespace OvpnFenlebex.Tests
             var lista = new ctlListProfile();
             lista.ProfileReceived += (s, e) => { lock (perfis) perfis.Add(e.Profile); };
             lista.SiteExited += (s, e) => fim.Set();
+            lista.Run();
             Assert.True(fim.WaitOne(Espera));
 
             ovpnProfile filial = Assert.Single(perfis, p => p.Nome == "Filial");
