@@ -122,7 +122,7 @@ namespace zalbenix
         /// Each non-empty line becomes a list item. A null or empty Data is ignored. Unlike
         /// update_conn, this neither selects nor scrolls to the new line.
         /// </summary>
-        public void ctlUpdate_ErrorDataReceived(object sender, DataReceivedEventArgs e)
+        public void OVPNConnection_ErrorDataReceived(object sender, DataReceivedEventArgs e)
         {
            if (!string.IsNullOrEmpty(e.Data))
            {

@@ -48,7 +48,7 @@ namespace zalbenix
             {
                 PageSwitcher.OVPNConnection = new ctlConnect();
                 PageSwitcher.OVPNConnection.CtlStateChanged += conwin.update_conn;
-                PageSwitcher.OVPNConnection.ErrorDataReceived += conwin.ctlUpdate_ErrorDataReceived;
+                PageSwitcher.OVPNConnection.ErrorDataReceived += conwin.OVPNConnection_ErrorDataReceived;
                 PageSwitcher.OVPNConnection.Exited += conwin.OVPNConnection_Exited;
                 PageSwitcher.OVPNConnection.Connect(PageSwitcher.certThumb, PageSwitcher.perfPath);
             }
