@@ -551,15 +551,15 @@ namespace zalbenix
     {
         public static string GetOvpnLog()
         {
-            string Vergem;
+            string Filtro;
             // Builds an XPath filter on the provider name and on event times within the last 30
             // days. Both bounds are converted to UTC in round-trip ("o") format, because
             // SystemTime is compared as UTC text.
-            string[] TamanhoLog = { "*[System/Provider/@Name=\"OVPN Fenlebex\" and System/TimeCreated/@SystemTime >= '",DateTime.Now.AddDays(-30).ToUniversalTime().ToString("o"),"' and System/TimeCreated/@SystemTime <= '",DateTime.Now.ToUniversalTime().ToString("o"),"']" };
+            string[] PartesFiltro = { "*[System/Provider/@Name=\"OVPN Fenlebex\" and System/TimeCreated/@SystemTime >= '",DateTime.Now.AddDays(-30).ToUniversalTime().ToString("o"),"' and System/TimeCreated/@SystemTime <= '",DateTime.Now.ToUniversalTime().ToString("o"),"']" };
 
-            Vergem = string.Concat(TamanhoLog);
+            Filtro = string.Concat(PartesFiltro);
 
-            EventLogQuery queryObj = new EventLogQuery("Application", PathType.LogName,Vergem);
+            EventLogQuery queryObj = new EventLogQuery("Application", PathType.LogName,Filtro);
             EventLogReader logReader = new EventLogReader(queryObj);
 
             string LogLeitura;
@@ -571,7 +571,7 @@ namespace zalbenix
             {
                 // A null description from FormatDescription concatenates as empty, so that entry
                 // keeps only its timestamp.
-                LogLeitura = LogLeitura + eventlogs.TimeCreated.ToString() + " " + eventlogs.FormatDescription() + Environment.NewLine; ;
+                LogLeitura = LogLeitura + eventlogs.TimeCreated.ToString() + " " + eventlogs.FormatDescription() + Environment.NewLine;
                 eventlogs.Dispose();
                 eventlogs = logReader.ReadEvent();
 
