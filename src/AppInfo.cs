@@ -17,8 +17,8 @@ namespace zalbenix
         {
             get
             {
-                // Round-trips through a string to get the parts; the revision field is dropped.
-                Version tempVersion = new Version(Assembly.GetExecutingAssembly().GetName().Version.ToString());
+                // The revision field is dropped.
+                Version tempVersion = Assembly.GetExecutingAssembly().GetName().Version;
                 return tempVersion.Major.ToString() + "." +   tempVersion.Minor.ToString() + "." + tempVersion.Build.ToString();
             }
         }

@@ -109,7 +109,7 @@ namespace zalbenix
         {
             // GetTemplateChild returns null for a missing part, so callers must null-check. A part
             // of another type throws InvalidCastException.
-            return (T)(object)GetTemplateChild(childName);
+            return (T)GetTemplateChild(childName);
         }
 
         //this method will aplly template on new button
@@ -137,8 +137,6 @@ namespace zalbenix
 
         private void Image_DpiChanged(object sender, RoutedEventArgs e)
         {
-            Image image = (Image)(sender);
-            
         }
 
         /// <summary>

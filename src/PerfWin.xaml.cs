@@ -173,8 +173,6 @@ namespace zalbenix
                     Switcher.pageSwitcher.BackButton.Visibility = Visibility.Visible;
 
                     PageSwitcher.IsConnecting = true;
-                    PageSwitcher.IsConnecting = true;
-                    PageSwitcher.IsConnecting = true;
 
                     conwin = new ConWin();
 

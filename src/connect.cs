@@ -100,9 +100,6 @@ namespace zalbenix
             // The null line that marks the end of the stream and blank lines are ignored.
             if (!string.IsNullOrEmpty(e.Data))
             {
-                MessageEventArgs smarg = new MessageEventArgs();
-                smarg.message = e.Data;
-                smarg.TimeReached = DateTime.Now;
                 // Once Retrys exceeds 5, every further output line disconnects the helper instead
                 // of being classified. Connect resets the counter.
                 if (Retrys > 5)
@@ -387,7 +384,6 @@ namespace zalbenix //Nova Classe
         public ovpnctl()
         {
             // Set Initial Values
-            this.StartInfo.RedirectStandardError = true;
             this.StartInfo.FileName = zalbenix.AppInfo.ovpnPath() + @"\ovpnctl.exe";
             // Shell execution must be off for stream redirection to work.
             this.StartInfo.UseShellExecute = false;
@@ -596,11 +592,9 @@ namespace zalbenix
             {
                 var dir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\OVPN Fenlebex\Logs";
 
-                var path = dir;
-
-                if (!Directory.Exists(path))
+                if (!Directory.Exists(dir))
                 {
-                    Directory.CreateDirectory(path);
+                    Directory.CreateDirectory(dir);
                 }
 
 

@@ -20,7 +20,7 @@ namespace zalbenix
         {
             if (!String.IsNullOrEmpty(e.Data))
             {
-               LogGui.AppendLog("[List Certs]: " + e.Data.ToString());
+               LogGui.AppendLog("[List Certs]: " + e.Data);
             }
         }
 

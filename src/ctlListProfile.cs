@@ -23,7 +23,7 @@ namespace zalbenix
         {
             if (!String.IsNullOrEmpty(e.Data))
             {
-                string strIn = e.Data.ToString();
+                string strIn = e.Data;
 
                 if (strIn.Contains("couldn't open socket"))
                 {
@@ -38,8 +38,6 @@ namespace zalbenix
 
             if (!String.IsNullOrEmpty(e.Data))
             {
-
-                string[] separado = { };
 
                 // Each "Nome:" line starts a new profile; later lines fill the most recent one.
                 if (e.Data.Contains("Nome:"))

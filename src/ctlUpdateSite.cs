@@ -40,7 +40,7 @@ namespace zalbenix
         {
             if (!String.IsNullOrEmpty(e.Data))
             {
-                LogGui.AppendLog("[Update Profiles]: " + e.Data.ToString());
+                LogGui.AppendLog("[Update Profiles]: " + e.Data);
             }
         }
 
