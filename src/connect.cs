@@ -561,15 +561,15 @@ namespace zalbenix
             string LogLeitura;
             LogLeitura = "";
 
-            EventRecord eventlogs = logReader.ReadEvent();
+            EventRecord evento = logReader.ReadEvent();
             
-            while (eventlogs != null)
+            while (evento != null)
             {
                 // A null description from FormatDescription concatenates as empty, so that entry
                 // keeps only its timestamp.
-                LogLeitura = LogLeitura + eventlogs.TimeCreated.ToString() + " " + eventlogs.FormatDescription() + Environment.NewLine;
-                eventlogs.Dispose();
-                eventlogs = logReader.ReadEvent();
+                LogLeitura = LogLeitura + evento.TimeCreated.ToString() + " " + evento.FormatDescription() + Environment.NewLine;
+                evento.Dispose();
+                evento = logReader.ReadEvent();
 
             }
             logReader.Dispose();

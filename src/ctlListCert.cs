@@ -48,8 +48,8 @@ namespace zalbenix
                 {
                   
                     // Everything after the first colon, so a time such as "10:30" stays whole.
-                    string _cert = e.Data.Substring(e.Data.IndexOf(':') + 1);
-                    cert.Expira = _cert.Trim();
+                    string expira = e.Data.Substring(e.Data.IndexOf(':') + 1);
+                    cert.Expira = expira.Trim();
                 }
 
                 if (e.Data.Contains("Impressão digital:"))

@@ -57,8 +57,8 @@ namespace zalbenix
                 {
                     // Takes everything after the first colon, so paths like "C:\x" keep their
                     // drive colon.
-                    string cert = e.Data.Substring(e.Data.IndexOf(':') + 1);
-                    prof.Caminho = cert.Trim();
+                    string caminho = e.Data.Substring(e.Data.IndexOf(':') + 1);
+                    prof.Caminho = caminho.Trim();
 
                     // "Caminho:" is treated as the last field of a profile, so the event fires
                     // here.
