@@ -582,10 +582,13 @@ namespace zalbenix
 namespace zalbenix
 {
     /// <summary>
-    /// Appends one timestamped line per call, opening and closing the file each time.
+    /// Appends one timestamped line per call, opening and closing the file each time. Threads
+    /// write one at a time, since the file cannot be opened twice for writing.
     /// </summary>
     public class LogGui
     {
+        private static readonly object travaLog = new object();
+
         public static void AppendLog(string logEntry)
         {
             try
@@ -598,9 +601,12 @@ namespace zalbenix
                 }
 
 
-                using (System.IO.StreamWriter file = new System.IO.StreamWriter(dir + @"\ovpnctl.log", true))
+                lock (travaLog)
                 {
-                    file.Write(DateTime.Now.ToString() + " " + logEntry + Environment.NewLine);
+                    using (System.IO.StreamWriter file = new System.IO.StreamWriter(dir + @"\ovpnctl.log", true))
+                    {
+                        file.Write(DateTime.Now.ToString() + " " + logEntry + Environment.NewLine);
+                    }
                 }
 
             }

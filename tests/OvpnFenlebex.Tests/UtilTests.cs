@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using Xunit;
 using zalbenix;
 
@@ -7,6 +9,14 @@ namespace OvpnFenlebex.Tests
 {
     public class UtilTests
     {
+        // Read with write sharing, as other tests may be logging at the same moment.
+        static string[] LinhasDoLog()
+        {
+            string log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "OVPN Fenlebex", "Logs", "ovpnctl.log");
+            using (var leitor = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                return leitor.ReadToEnd().Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+        }
+
         [Theory]
         [InlineData(1, 2, 5, "1 h, 2 min e 5 s")]
         [InlineData(0, 2, 5, "2 min e 5 s")]
@@ -25,11 +35,23 @@ namespace OvpnFenlebex.Tests
             string entrada = "teste " + Guid.NewGuid();
             LogGui.AppendLog(entrada);
 
-            string log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "OVPN Fenlebex", "Logs", "ovpnctl.log");
             // Other tests log at the same time, so the line is looked for rather than taken last.
-            string linha = Assert.Single(File.ReadAllLines(log), l => l.EndsWith(" " + entrada));
+            string linha = Assert.Single(LinhasDoLog(), l => l.EndsWith(" " + entrada));
             DateTime quando = DateTime.Parse(linha.Substring(0, linha.Length - entrada.Length - 1));
             Assert.True((DateTime.Now - quando).TotalMinutes < 1);
+        }
+
+        [Fact]
+        public void AppendLogKeepsEveryLineOfTwoThreadsLoggingAtOnce()
+        {
+            string entrada = "paralelo " + Guid.NewGuid();
+            ThreadStart escreve = () => { for (int i = 0; i < 300; i++) LogGui.AppendLog(entrada); };
+            var outra = new Thread(escreve);
+            outra.Start();
+            escreve();
+            outra.Join();
+
+            Assert.Equal(600, LinhasDoLog().Count(l => l.EndsWith(" " + entrada)));
         }
 
         [Fact]
